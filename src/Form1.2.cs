@@ -10,9 +10,6 @@ using System.Windows.Forms;
 using Ude;
 using Un4seen.Bass;
 using Un4seen.Bass.AddOn.Fx;
-using Un4seen.Bass.AddOn.Tags;
-using Un4seen.BassAsio;
-using Un4seen.BassWasapi;
 using TextBox = System.Windows.Forms.TextBox;
 
 namespace Youtube_my
