@@ -280,9 +280,7 @@ namespace Youtube_my
                 vids = new List<Vid>();
                 listBox1.Items.Clear();
 
-                // The bound his.Count - 1 skips the last history entry; with one entry nothing is
-                // listed.
-                for (int i = 0; i < his.Count - 1; i++)
+                for (int i = 0; i < his.Count; i++)
                 {
                     Vid vd = new Vid();
                     vd.Title = his[i].Title;
