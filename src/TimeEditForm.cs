@@ -26,7 +26,7 @@ namespace Youtube_my
             Controls.Add(panel);
             AcceptButton = ok;
             CancelButton = cancel;
-            Width = 300;
+            Width = 400;
             Height = 100;
             StartPosition = FormStartPosition.CenterParent;
             SetTimeFromSeconds(currentSeconds);

@@ -26,10 +26,11 @@ namespace Youtube_my.Tests
         readonly TextWriter console = Console.Out;
         readonly SynchronizationContext context = SynchronizationContext.Current;
 
-        public App(bool youtube = true)
+        public App(bool youtube = true, bool clean = true)
         {
             Environment.SetEnvironmentVariable("YOUTUBE_URL", youtube ? StartServer() : "http://127.0.0.1:" + FreePort());
-            foreach (string f in new[] { "history.txt", "bookmarks.txt", "last_play.txt", "yt-dlp.exe" }) File.Delete(Path.Combine(Dir, f));
+            foreach (string f in new[] { "history.txt", "bookmarks.txt", "last_play.txt", "yt-dlp.exe" })
+                if (clean) File.Delete(Path.Combine(Dir, f));
             if (Directory.Exists(Dir + "/Downloads")) Directory.Delete(Dir + "/Downloads", true);
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Console.SetOut(speech);
@@ -104,11 +105,11 @@ namespace Youtube_my.Tests
             var timer = new System.Windows.Forms.Timer { Interval = 300 };
             timer.Tick += (s, e) =>
             {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+                Form dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
                 if (dialog == null) return;
                 timer.Stop();
                 act?.Invoke(dialog);
-                if (!dialog.IsDisposed && dialog.Visible) dialog.DialogResult = result;
+                if (dialog.DialogResult == DialogResult.None) dialog.DialogResult = result;
             };
             timer.Start();
         }

@@ -36,6 +36,53 @@ namespace Youtube_my.Tests
                 app.Type("музыка");
                 Assert.True(app.Until(() => app.List.SelectedIndex == 0));
                 Assert.Equal(new[] { "Летняя музыка у моря", "Зимняя музыка в лесу" }, app.Items);
+                app.Type("xyzzy");
+                Assert.True(app.Until(() => app.Spoken.Contains("ничего не найдено")));
+            }
+        }
+
+        [Fact]
+        public void VideoLinkListsAndPlaysTheVideo()
+        {
+            using (var app = new App())
+            {
+                app.Type("https://www.youtube.com/watch?v=aaaaaaaaaa3");
+                Assert.True(app.Until(() => app.Get<int>("fx") != 0));
+                Assert.Equal(new[] { "Morning jazz" }, app.Items);
+            }
+        }
+
+        [Fact]
+        public void ChannelLinkListsItsUploads()
+        {
+            using (var app = new App())
+            {
+                app.Type("https://www.youtube.com/channel/UCbbbbbbbbbbbbbbbbbbbbb2");
+                Assert.True(app.Until(() => app.List.SelectedIndex == 0));
+                Assert.Equal(new[] { "Evening piano", "Лекция по истории", "Piano for sleep" }, app.Items);
+                Assert.Equal("Second Channel", app.Form.Text);
+            }
+        }
+
+        [Fact]
+        public void PlaylistLinkListsItInOrder()
+        {
+            using (var app = new App())
+            {
+                app.Type("https://www.youtube.com/playlist?list=PLfirst0001");
+                Assert.True(app.Until(() => app.List.SelectedIndex == 0));
+                Assert.Equal(new[] { "Летняя музыка у моря", "Зимняя музыка в лесу" }, app.Items);
+            }
+        }
+
+        [Fact]
+        public void WithoutNetworkAtStartNothingIsFound()
+        {
+            using (var app = new App(false))
+            {
+                app.Type("музыка");
+                Assert.Contains("ничего не найдено", app.Spoken);
+                Assert.Empty(app.Items);
             }
         }
     }
