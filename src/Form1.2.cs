@@ -498,8 +498,7 @@ namespace Youtube_my
                     using (WebClient webClient = new WebClient())
                     {
                         is_load_utils = true;
-                        // DownloadFile writes straight over yt-dlp.exe in start_path. On failure
-                        // the exception is swallowed and is_load_utils stays true.
+                        // DownloadFile writes straight over yt-dlp.exe in start_path.
                         webClient.DownloadFile(fileUrl, downloadPath);
                         SayString("Утилита Yt-dlp.exe Успешно обновлена.");
                         is_load_utils = false;
@@ -509,7 +508,8 @@ namespace Youtube_my
                 });
             }
             catch (Exception)
-            {              
+            {
+                is_load_utils = false;
             }
         }
         /// <summary>
