@@ -137,19 +137,22 @@ namespace Youtube_my
                 int top = listBox1.ClientSize.Height / listBox1.ItemHeight;
                 // Scrolling down moves the selection one item; TopIndex set to the old curIndex
                 // keeps the new item second from the top.
+                // i keeps the index from before the move: setting SelectedIndex already moves
+                // curIndex through the selection handler.
+                int i = curIndex;
                 if (listBox1.SelectedIndex > -1 & e.Delta < 0 & curIndex < listBox1.Items.Count - 1)
                 {
-                    listBox1.SelectedIndex = curIndex + 1;
-                    listBox1.SetSelected(curIndex + 1, true);
-                    listBox1.TopIndex = curIndex;
+                    listBox1.SelectedIndex = i + 1;
+                    listBox1.SetSelected(i + 1, true);
+                    listBox1.TopIndex = i;
                 }
                 // Scrolling up needs SelectedIndex above 0, so the first item never moves past the
                 // start.
                 if (listBox1.SelectedIndex > 0 & e.Delta > 0)
                 {
-                    listBox1.SelectedIndex = curIndex - 1;
-                    listBox1.SetSelected(curIndex - 1, true);
-                    listBox1.TopIndex = curIndex;
+                    listBox1.SelectedIndex = i - 1;
+                    listBox1.SetSelected(i - 1, true);
+                    listBox1.TopIndex = i - 1;
 
                 }
             }
