@@ -398,6 +398,7 @@ namespace Youtube_my
                 }
                 if (e.KeyCode == Keys.Escape)
                 {
+                    e.SuppressKeyPress = true;
                     textBox1.Focus();
                     return;
                 }

@@ -109,6 +109,7 @@ namespace Un4seen.Bass
         /// <summary>Reads duration, sample rate and channels of the file's first audio stream with ffprobe.</summary>
         public static int BASS_StreamCreateFile(string file, long offset, long length, BASSFlag flags)
         {
+            file = Path.GetFullPath(file);
             double seconds = -1; long rate = 0, chans = 0;
             try
             {

@@ -27,6 +27,25 @@ namespace Youtube_my.Tests
                 Assert.Equal(new[] { "c.mp3" }, app.Items);
                 app.Key("listBox1", Keys.Back);
                 Assert.Equal(sub2, app.List.SelectedIndex);
+                app.List.SelectedIndex = Array.IndexOf(app.Items, "a.mp3");
+                app.Key("listBox1", Keys.Return);
+                Assert.True(app.Until(() => app.Get<int>("fx") != 0));
+            }
+        }
+
+        [Fact]
+        public void WheelMovesTheSelectionOneItem()
+        {
+            using (var app = new App())
+            {
+                App.Tone(App.Dir + "/Downloads/Audio/a.mp3", 1);
+                App.Tone(App.Dir + "/Downloads/Audio/b.mp3", 1);
+                App.Tone(App.Dir + "/Downloads/Audio/c.mp3", 1);
+                app.Type("");
+                app.Call("wheel", null, new MouseEventArgs(MouseButtons.None, 0, 0, 0, -120));
+                Assert.Equal(1, app.List.SelectedIndex);
+                app.Call("wheel", null, new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120));
+                Assert.Equal(0, app.List.SelectedIndex);
             }
         }
 
