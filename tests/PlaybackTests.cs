@@ -99,6 +99,10 @@ namespace Youtube_my.Tests
                 app.Call("history_read");
                 app.Key("textBox1", Keys.Alt | Keys.H);
                 Assert.Equal(played, app.Items);
+                App.Answer(DialogResult.Yes);
+                app.List.ContextMenu.MenuItems[0].PerformClick();
+                Assert.False(File.Exists(App.Dir + "/history.txt"));
+                Assert.Contains("История просмотра очищена", app.Spoken);
             }
         }
 
