@@ -146,7 +146,6 @@ namespace Youtube_my
         {
             stop_play();
             cancelTokens();
-            clear_search();
             vids = list;
             listBox1.Items.Clear();
             listBox1.Items.AddRange((items ?? list.Select(v => v.Title)).ToArray());
