@@ -407,7 +407,7 @@ namespace Youtube_my
                 startIndex = curIndex + 1;
             }
 
-            _searchString += e.KeyChar.ToString();
+            _searchString += e.KeyChar.ToString().ToLower();
 
             // While the prefix keeps growing, startIndex stays on the current item, so the current
             // match is kept if it still fits the longer prefix.
