@@ -510,9 +510,11 @@ namespace Youtube_my
 
                 });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 is_load_utils = false;
+                is_new_yt_dlp = true;
+                SayString("Ошибка: " + ex.Message);
             }
         }
         /// <summary>
@@ -838,9 +840,9 @@ namespace Youtube_my
                         e.SuppressKeyPress = true;
                         // The download is not awaited, so the key handler returns right away. The
                         // flag is cleared here, so a second press during the download does not
-                        // start another one.
-                        Load_Yt_dlp();
+                        // start another one; a failed download sets it again.
                         is_new_yt_dlp=false;
+                        Load_Yt_dlp();
       
                         return;
                     }

@@ -54,9 +54,13 @@ namespace Youtube_my.Tests
         {
             using (var app = new App())
             {
+                Func<int> errors = () => app.Spoken.Split(new[] { "Ошибка: " }, StringSplitOptions.None).Length - 1;
                 app.Key("Form1", Keys.Control | Keys.Shift | Keys.Y);
                 Assert.Contains("Загружаю Yt-dlp.exe", app.Spoken);
-                app.Pump(2000);
+                Assert.True(app.Until(() => errors() == 1, 10));
+                app.Key("Form1", Keys.Control | Keys.Shift | Keys.Y);
+                Assert.True(app.Until(() => errors() == 2, 10));
+                Assert.DoesNotContain("не требуется", app.Spoken);
                 app.Type("музыка");
                 Assert.True(app.Until(() => app.Items.Length == 2));
             }
