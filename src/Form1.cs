@@ -382,8 +382,9 @@ namespace Youtube_my
                     return;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                SayString("Ошибка: " + ex.Message);
             }
         }
 
