@@ -255,7 +255,7 @@ namespace Youtube_my
             // list.
             if (is_find)
             {
-                if (nosound == 1)
+                if (sound == 1)
                     Console.Beep(3000, 50);
                 is_find = false;
                 tp();
@@ -299,7 +299,7 @@ namespace Youtube_my
                         listBox1.SetSelected(0, true);
                         size_form();
                         listBox1.ContextMenu = ti;
-                        if (nosound == 1)
+                        if (sound == 1)
                             Console.Beep(1000, 200);
                         show = true;
                     }
@@ -312,7 +312,7 @@ namespace Youtube_my
                     listBox1.SelectedIndex = 0;
                     listBox1.SetSelected(0, true);
                     size_form();
-                    if (nosound == 1)
+                    if (sound == 1)
                         Console.Beep(1000, 200);
                 }
                 size_form();
@@ -477,7 +477,7 @@ namespace Youtube_my
             e.Handled = true;
 
             // The miss beep is skipped for Backspace (character 8).
-            if (nosound == 1 & e.KeyChar != 8)
+            if (sound == 1 & e.KeyChar != 8)
                 Console.Beep(2500, 50);
         }
 
@@ -628,7 +628,7 @@ namespace Youtube_my
                     e.SuppressKeyPress = true;
                     e.Handled = true;
                     SelectRecDev();
-                    if (nosound == 1) Console.Beep(3000, 50);
+                    if (sound == 1) Console.Beep(3000, 50);
                     return;
                 }
 
@@ -665,7 +665,7 @@ namespace Youtube_my
                             SayString("обычное");
                             break;
                     }
-                    if (nosound == 1) Console.Beep(3000, 50);
+                    if (sound == 1) Console.Beep(3000, 50);
                     return;
                 }
 

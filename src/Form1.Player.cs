@@ -41,7 +41,7 @@ namespace Youtube_my
 
         private int fx, ch, curIndex, LIndex, CIndex = -1, PlayIndex, index_Show_Folder, find_index;
         private int nn, one_info_count, isRandom, ParamDPI;
-        private int nosound = 1, n = 100, quality = 1;
+        private int sound = 1, n = 100, quality = 1;
         private long pos, file_size;
         private bool is_find, is_back, favorite, is_history, is_bookmarks, is_Show_Folder, is_AllBookmarks;
         private bool is_search, is_playlist, is_norm, is_new_yt_dlp, is_load_utils, playlist_on, no_serch;
@@ -136,7 +136,7 @@ namespace Youtube_my
             listBox1.SetSelected(index, true);
             listBox1.TopIndex = index;
             size_form();
-            if (nosound == 1) Console.Beep(1000, 200);
+            if (sound == 1) Console.Beep(1000, 200);
         }
 
         /// <summary>
@@ -669,7 +669,7 @@ namespace Youtube_my
                 string name = string.Join("", vd.Title.Split(Path.GetInvalidFileNameChars())) + "." + info.Container.Name;
                 downloadProgressDict[vd.Title] = 0;
                 if (video) LiistMP4Loads.Add(vd.Title);
-                if (nosound == 1) Console.Beep(1000, 50);
+                if (sound == 1) Console.Beep(1000, 50);
                 await youtube.Videos.Streams.DownloadAsync(info, dir + "\\" + name, new Progress<double>(p => downloadProgressDict[vd.Title] = p));
                 SayString("Загрузка завершена");
             }

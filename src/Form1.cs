@@ -28,7 +28,7 @@ namespace Youtube_my
                     SayString("");
                     e.Handled = true;
                     e.SuppressKeyPress = true;
-                    if (nosound == 1) Console.Beep(3000, 50);
+                    if (sound == 1) Console.Beep(3000, 50);
                     String ff = "Поле ввода запроса, ";
                     if (is_find) ff += " режим поиска по роликам";
                     SayString(ff) ;
@@ -46,7 +46,7 @@ namespace Youtube_my
                     listBox2.SelectedIndex = 0;
                     listBox2.Focus();
                     e.Handled = true;
-                    if (nosound == 1) Console.Beep(3000, 50);
+                    if (sound == 1) Console.Beep(3000, 50);
                     return;
                 }
 
@@ -55,7 +55,7 @@ namespace Youtube_my
                 {
                     e.Handled = true;
                     e.SuppressKeyPress = true;
-                    if (nosound == 1) Console.Beep(1000, 100);
+                    if (sound == 1) Console.Beep(1000, 100);
                     stop_play();
                     cancelTokens();
                     plalist_show(1);
@@ -86,25 +86,25 @@ namespace Youtube_my
                 // если клавиша F9 - включен режим настроек выбора устройства вывода звука
                 if (e.KeyCode == Keys.F9) {
                     SayString("");
-                    if (nosound == 1) Console.Beep(3000, 50);
+                    if (sound == 1) Console.Beep(3000, 50);
                     SelectDev();
                     return;
                 }
                 // если клавиша F12 и нет других кнопок - включить и отключить звуки
                 if (e.KeyCode == Keys.F12 && !e.Shift && !e.Control && !e.Alt )
                 {
-                    // nosound = 1 means sounds are on, despite the name; every beep in this
-                    // handler is guarded by nosound == 1.
-                    if (nosound == 0)
+                    // sound = 1 means sounds are on; every beep in this handler is guarded by
+                    // sound == 1.
+                    if (sound == 0)
                     {
-                        nosound = 1;
+                        sound = 1;
                         SayString("звуки включены");
                         Console.Beep(3000, 100);
                         return;
                     }
                     else
                     {
-                        nosound = 0;
+                        sound = 0;
                         SayString("без звуков");
                         return;
                     }
@@ -125,7 +125,7 @@ namespace Youtube_my
                 {
                     if (is_find)
                     {
-                        if (nosound == 1) Console.Beep(3000, 50);
+                        if (sound == 1) Console.Beep(3000, 50);
                         is_find = false;
                         SayString("поиск по роликам отменен");
                         tp();
@@ -142,7 +142,7 @@ namespace Youtube_my
                     SayString("");
                     e.Handled = true;
                     e.SuppressKeyPress = true;
-                    if (nosound == 1) Console.Beep(1000, 50);
+                    if (sound == 1) Console.Beep(1000, 50);
 
                     //Если textBox1 пуст и не режим поиска по роликам, выводить корневую папку
 
@@ -341,7 +341,7 @@ namespace Youtube_my
                     if (isRandom == 1) SayString("подряд");
                     if (isRandom == 2) SayString("случайно");
 
-                    if (nosound == 1) Console.Beep(3000, 50);
+                    if (sound == 1) Console.Beep(3000, 50);
 
                     return;
                 }
@@ -365,7 +365,7 @@ namespace Youtube_my
                         SayString("нормализация включена");
                     }
                     
-                    if (nosound == 1) Console.Beep(3000, 50);
+                    if (sound == 1) Console.Beep(3000, 50);
 
                     return;
                 }
@@ -378,7 +378,7 @@ namespace Youtube_my
                     if (n >= 500) n = 50; else n += 50;
 
                     SayString(n.ToString());
-                    if (nosound == 1) Console.Beep(3000, 50);
+                    if (sound == 1) Console.Beep(3000, 50);
                     return;
                 }
             }
