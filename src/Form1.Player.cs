@@ -41,7 +41,7 @@ namespace Youtube_my
 
         private int fx, ch, curIndex, LIndex, CIndex = -1, PlayIndex, index_Show_Folder, find_index;
         private int nn, one_info_count, isRandom, ParamDPI;
-        private int sound = 1, n = 100, quality = 1;
+        private int sound = 1, volume = 100, quality = 1;
         private long pos, file_size;
         private bool is_find, is_back, favorite, is_history, is_bookmarks, is_Show_Folder, is_AllBookmarks;
         private bool is_search, is_playlist, is_norm, is_new_yt_dlp, is_load_utils, playlist_on, no_serch;
@@ -273,7 +273,7 @@ namespace Youtube_my
                     SayString("не могу воспроизвести");
                     return;
                 }
-                Bass.BASS_ChannelSetAttribute(fx, BASSAttribute.BASS_ATTRIB_VOL, n / 100f);
+                Bass.BASS_ChannelSetAttribute(fx, BASSAttribute.BASS_ATTRIB_VOL, volume / 100f);
                 if (is_norm) normFX();
                 Bass.BASS_ChannelSetPosition(fx, Bass.BASS_ChannelSeconds2Bytes(fx, seconds));
                 Bass.BASS_ChannelSetSync(fx, BASSSync.BASS_SYNC_END, 0, end_sync, IntPtr.Zero);

@@ -375,9 +375,9 @@ namespace Youtube_my
                 if (e.KeyCode == Keys.F5)//Громкость +
                 {
                     // Steps of 50 up to 500, then wraps back to 50 instead of stopping.
-                    if (n >= 500) n = 50; else n += 50;
+                    if (volume >= 500) volume = 50; else volume += 50;
 
-                    SayString(n.ToString());
+                    SayString(volume.ToString());
                     if (sound == 1) Console.Beep(3000, 50);
                     return;
                 }
