@@ -39,7 +39,7 @@ namespace Youtube_my
         private string find_text = "", te = "", temp_item = "", _searchString = "";
         private DateTime _lastKeyPress;
 
-        private int fx, ch, curIndex, LIndex, CIndex = -1, PlayIndex, index_Show_Folder, find_index;
+        private int fx, norm_fx, curIndex, LIndex, CIndex = -1, PlayIndex, index_Show_Folder, find_index;
         private int nn, one_info_count, isRandom, ParamDPI;
         private int sound = 1, volume = 100, quality = 1;
         private long pos, file_size;
@@ -324,8 +324,8 @@ namespace Youtube_my
         /// </summary>
         private void normFX()
         {
-            ch = Bass.BASS_ChannelSetFX(fx, BASSFXType.BASS_FX_BFX_COMPRESSOR2, 0);
-            Bass.BASS_FXSetParameters(ch, new BASS_BFX_COMPRESSOR2 { fGain = 5, fThreshold = -20, fRatio = 4, fAttack = 10, fRelease = 300 });
+            norm_fx = Bass.BASS_ChannelSetFX(fx, BASSFXType.BASS_FX_BFX_COMPRESSOR2, 0);
+            Bass.BASS_FXSetParameters(norm_fx, new BASS_BFX_COMPRESSOR2 { fGain = 5, fThreshold = -20, fRatio = 4, fAttack = 10, fRelease = 300 });
         }
 
         private string time_string(int seconds)

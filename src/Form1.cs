@@ -354,7 +354,7 @@ namespace Youtube_my
                     {
                         // Normalization is an effect on channel fx; the flag is flipped only after
                         // the effect is removed or added so the two stay in step.
-                        Bass.BASS_ChannelRemoveFX(fx,ch);//убрать эффект
+                        Bass.BASS_ChannelRemoveFX(fx,norm_fx);//убрать эффект
                         is_norm = false;
                         SayString("нормализация выключена");
                     }
