@@ -298,7 +298,7 @@ namespace Youtube_my
                         listBox1.SelectedIndex = 0;
                         listBox1.SetSelected(0, true);
                         size_form();
-                        listBox1.ContextMenu = ti;
+                        listBox1.ContextMenu = history_menu;
                         if (sound == 1)
                             Console.Beep(1000, 200);
                         show = true;
@@ -321,7 +321,7 @@ namespace Youtube_my
                 vids_temp.Clear();
                 is_back = false;
                 temp_item = "";
-                listBox1.ContextMenu = ti;
+                listBox1.ContextMenu = history_menu;
             }
             catch (Exception)
             {
@@ -360,7 +360,7 @@ namespace Youtube_my
             }
         }
 
-        public async void i15(object sender, EventArgs e)
+        public async void clear_history_Click(object sender, EventArgs e)
         {
             try
             {

@@ -29,7 +29,7 @@ namespace Youtube_my
         private List<string> LiistMP4Loads = new List<string>();
         private Dictionary<string, double> downloadProgressDict = new Dictionary<string, double>();
         private CancellationTokenSource cancelTokenSource, cancelTokenSource1, cancelTokenSource2;
-        private ContextMenu ti;
+        private ContextMenu history_menu;
         private SYNCPROC end_sync;
         private Process dpi;
         private Size form_size;
@@ -72,7 +72,7 @@ namespace Youtube_my
             h_load = File.Exists(start_path + "\\help.txt");
             no_serch = !inet_status();
             is_new_yt_dlp = !File.Exists(start_path + "\\yt-dlp.exe");
-            ti = new ContextMenu(new[] { new MenuItem("Очистить историю", i15) });
+            history_menu = new ContextMenu(new[] { new MenuItem("Очистить историю", clear_history_Click) });
         }
 
         public void SayString(string s)
