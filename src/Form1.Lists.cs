@@ -258,7 +258,7 @@ namespace Youtube_my
                 if (sound == 1)
                     Console.Beep(3000, 50);
                 is_find = false;
-                tp();
+                reset_textBox_name();
                 SayString("поиск по роликам отменен");
                 listBox1.Select();
                 listBox1.Focus();

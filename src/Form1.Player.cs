@@ -84,7 +84,7 @@ namespace Youtube_my
         /// <summary>
         /// возвращает полю ввода его имя после режима поиска по роликам
         /// </summary>
-        private void tp()
+        private void reset_textBox_name()
         {
             textBox1.AccessibleName = "Поле ввода запроса";
         }

@@ -128,7 +128,7 @@ namespace Youtube_my
                         if (sound == 1) Console.Beep(3000, 50);
                         is_find = false;
                         SayString("поиск по роликам отменен");
-                        tp();
+                        reset_textBox_name();
                         listBox1.Select();
                         listBox1.Focus();
                     }
@@ -392,7 +392,7 @@ namespace Youtube_my
         {
             is_textBox = true;
             textBox1.SelectAll();
-            if (!is_find) tp();
+            if (!is_find) reset_textBox_name();
             LIndex = curIndex;
             listBox1.SelectedIndex = -1;
             // при входе в поле ввода остановить воспроизведение
