@@ -25,7 +25,7 @@ namespace Youtube_my
         private List<Vid> vids = new List<Vid>();
         private List<Vid> vids_temp = new List<Vid>();
         private List<history> his = new List<history>();
-        private List<string> tt = new List<string>();
+        private List<string> last_titles = new List<string>();
         private List<string> LiistMP4Loads = new List<string>();
         private Dictionary<string, double> downloadProgressDict = new Dictionary<string, double>();
         private CancellationTokenSource cancelTokenSource, cancelTokenSource1, cancelTokenSource2;
@@ -36,7 +36,7 @@ namespace Youtube_my
 
         private string start_path, down_path, last_play;
         private string temp_audio_file = Path.Combine(Path.GetTempPath(), "Youtube_my_audio");
-        private string find_text = "", te = "", temp_item = "", _searchString = "";
+        private string find_text = "", search_text = "", temp_item = "", _searchString = "";
         private DateTime _lastKeyPress;
 
         private int fx, norm_fx, curIndex, LIndex, CIndex = -1, PlayIndex, index_Show_Folder, find_index;
@@ -189,10 +189,10 @@ namespace Youtube_my
             }
         }
 
-        private async void Search(string te)
+        private async void Search(string query)
         {
             is_search = true;
-            await fill_list(youtube.Search.GetVideosAsync(te));
+            await fill_list(youtube.Search.GetVideosAsync(query));
         }
 
         private async void my_link()

@@ -315,13 +315,13 @@ namespace Youtube_my
                     }
 
                     textBox1.Text = textBox1.Text.Trim();
-                    te = textBox1.Text;
+                    search_text = textBox1.Text;
 
                     listBox1.Items.Clear();
                     nn = 0;
                     one_info_count = 0;
                     cancelTokens();
-                    Search(te);//к поиску
+                    Search(search_text);//к поиску
                     return;
                 }//enter
 
@@ -523,13 +523,13 @@ namespace Youtube_my
         {
             await Task.Run(() =>
             {
-                // Titles stay in tt for 30 s during video playback and 2 s during audio before
-                // removal, so a repeated title within that window can be recognized.
+                // Titles stay in last_titles for 30 s during video playback and 2 s during audio
+                // before removal, so a repeated title within that window can be recognized.
                 if (p != 0)
                     Thread.Sleep(30000);
                 else
                     Thread.Sleep(2000);
-                tt.Remove(t);
+                last_titles.Remove(t);
             });
         }
 
