@@ -170,7 +170,7 @@ namespace Youtube_my
         {
             // The prompt appears only while a download is queued or in progress; answering No
             // cancels closing.
-            if (LiistMP4Loads.Count != 0 | downloadProgressDict.Count != 0)
+            if (ListMP4Loads.Count != 0 | downloadProgressDict.Count != 0)
             {
                 DialogResult res = DialogResult.None;
                 res = MessageBox.Show("Внимание!\r\nИдет закачка файлов.\r\n" +
@@ -696,10 +696,10 @@ namespace Youtube_my
                     SayString("");
                     e.Handled = true;
                     e.SuppressKeyPress = true;
-                    // When no_serch is set, the speed-up mode is not cycled; services are stopped
+                    // When no_search is set, the speed-up mode is not cycled; services are stopped
                     // and is_bass is cleared. Thread.Sleep blocks the UI for half a second before
                     // the message.
-                    if (no_serch)
+                    if (no_search)
                     {
                         Thread.Sleep(500);
                         SayString("Не могу включить улучшение скорости.");

@@ -26,7 +26,7 @@ namespace Youtube_my
         private List<Vid> vids_temp = new List<Vid>();
         private List<history> his = new List<history>();
         private List<string> last_titles = new List<string>();
-        private List<string> LiistMP4Loads = new List<string>();
+        private List<string> ListMP4Loads = new List<string>();
         private Dictionary<string, double> downloadProgressDict = new Dictionary<string, double>();
         private CancellationTokenSource cancelTokenSource, cancelTokenSource1, cancelTokenSource2;
         private ContextMenu history_menu;
@@ -44,7 +44,7 @@ namespace Youtube_my
         private int sound = 1, volume = 100, quality = 1;
         private long pos, file_size;
         private bool is_find, is_back, favorite, is_history, is_bookmarks, is_Show_Folder, is_AllBookmarks;
-        private bool is_search, is_playlist, is_norm, is_new_yt_dlp, is_load_utils, playlist_on, no_serch;
+        private bool is_search, is_playlist, is_norm, is_new_yt_dlp, is_load_utils, playlist_on, no_search;
         private bool is_textBox, is_file, F3Control, F4Control, is_play, is_bass, h_load, in_sub_folder;
 
         public Form1()
@@ -70,7 +70,7 @@ namespace Youtube_my
 
             history_read();
             h_load = File.Exists(start_path + "\\help.txt");
-            no_serch = !inet_status();
+            no_search = !inet_status();
             is_new_yt_dlp = !File.Exists(start_path + "\\yt-dlp.exe");
             history_menu = new ContextMenu(new[] { new MenuItem("Очистить историю", clear_history_Click) });
         }
@@ -472,7 +472,7 @@ namespace Youtube_my
             return s;
         }
 
-        public void plalist_show(int index)
+        public void playlist_show(int index)
         {
             try
             {
@@ -668,7 +668,7 @@ namespace Youtube_my
                 Directory.CreateDirectory(dir);
                 string name = string.Join("", vd.Title.Split(Path.GetInvalidFileNameChars())) + "." + info.Container.Name;
                 downloadProgressDict[vd.Title] = 0;
-                if (video) LiistMP4Loads.Add(vd.Title);
+                if (video) ListMP4Loads.Add(vd.Title);
                 if (sound == 1) Console.Beep(1000, 50);
                 await youtube.Videos.Streams.DownloadAsync(info, dir + "\\" + name, new Progress<double>(p => downloadProgressDict[vd.Title] = p));
                 SayString("Загрузка завершена");
@@ -680,7 +680,7 @@ namespace Youtube_my
             finally
             {
                 downloadProgressDict.Remove(vd.Title);
-                LiistMP4Loads.Remove(vd.Title);
+                ListMP4Loads.Remove(vd.Title);
             }
         }
     }

@@ -58,7 +58,7 @@ namespace Youtube_my
                     if (sound == 1) Console.Beep(1000, 100);
                     stop_play();
                     cancelTokens();
-                    plalist_show(1);
+                    playlist_show(1);
                     return;
                 }
 
@@ -249,7 +249,7 @@ namespace Youtube_my
                     }
                     //-------------
                     //если не было найдено ни одного ролика
-                    if (no_serch)
+                    if (no_search)
                     {
                         Thread.Sleep(4000);
                         SayString("ничего не найдено");

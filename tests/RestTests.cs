@@ -80,7 +80,7 @@ namespace Youtube_my.Tests
                 string media = Path.GetTempPath() + "Youtube_my_media/aaaaaaaaaa3";
                 Assert.Equal(new FileInfo(media + ".webm").Length, new FileInfo(App.Dir + "/Downloads/Audio/Morning jazz.webm").Length);
                 Assert.Equal(new FileInfo(media + ".360.mp4").Length, new FileInfo(App.Dir + "/Downloads/Video/Morning jazz.mp4").Length);
-                Assert.Empty(app.Get<System.Collections.Generic.List<string>>("LiistMP4Loads"));
+                Assert.Empty(app.Get<System.Collections.Generic.List<string>>("ListMP4Loads"));
             }
         }
     }
