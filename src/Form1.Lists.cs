@@ -133,8 +133,6 @@ namespace Youtube_my
         {
             try
             {
-                // top is computed but not used.
-                int top = listBox1.ClientSize.Height / listBox1.ItemHeight;
                 // Scrolling down moves the selection one item; TopIndex set to the old curIndex
                 // keeps the new item second from the top.
                 // i keeps the index from before the move: setting SelectedIndex already moves
@@ -172,8 +170,7 @@ namespace Youtube_my
             // cancels closing.
             if (ListMP4Loads.Count != 0 | downloadProgressDict.Count != 0)
             {
-                DialogResult res = DialogResult.None;
-                res = MessageBox.Show("Внимание!\r\nИдет закачка файлов.\r\n" +
+                DialogResult res = MessageBox.Show("Внимание!\r\nИдет закачка файлов.\r\n" +
                     "Закачка будет прервана.\r\n" +
                     "Точно выйти?", ""
             , MessageBoxButtons.YesNo, MessageBoxIcon.Question);
@@ -182,17 +179,12 @@ namespace Youtube_my
                     e.Cancel = true;
                     return;
                 }
-                else
-                {
-                }
             }
         }
 
         public bool inet_status()
         {
-            NetworkChecker statusinet = new NetworkChecker();
-            bool iret = statusinet.SimpleInternetCheck();
-            return iret;
+            return new NetworkChecker().SimpleInternetCheck();
         }
 
         public async void Search_in_result(string s)
@@ -209,7 +201,7 @@ namespace Youtube_my
             {
                 // vids and listBox1.Items are assumed to have the same length and order; the loop
                 // bound comes from the list box but indexes vids.
-                ss = vids[i].Title.ToString().ToLower();
+                ss = vids[i].Title.ToLower();
                 if (ss.Contains(s))
                 {
                     is_find = false;
@@ -230,7 +222,7 @@ namespace Youtube_my
             // found again.
             for (int i = 0; i <= listBox1.Items.Count - 1; i++)
             {
-                ss = vids[i].Title.ToString().ToLower();
+                ss = vids[i].Title.ToLower();
                 if (ss.Contains(s))
                 {
                     is_find = false;
@@ -318,7 +310,6 @@ namespace Youtube_my
                 size_form();
 
                 vids_temp = new List<Vid>();
-                vids_temp.Clear();
                 is_back = false;
                 temp_item = "";
                 listBox1.ContextMenu = history_menu;
@@ -364,12 +355,10 @@ namespace Youtube_my
         {
             try
             {
-                DialogResult res = DialogResult.None;
-                res = MessageBox.Show("Внимание!\r\nТочно очистить историю?", ""
+                DialogResult res = MessageBox.Show("Внимание!\r\nТочно очистить историю?", ""
                         , MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (res == DialogResult.No) { return; }
                 his = new List<history>();
-                his.Clear();
                 string dir = start_path + "\\history.txt";
                 // The list is cleared and hidden only when the history file existed; otherwise
                 // only the in-memory history is emptied, without feedback.
@@ -430,7 +419,7 @@ namespace Youtube_my
                 }
 
 
-                if (itemText.ToLower().StartsWith(_searchString))
+                if (itemText.StartsWith(_searchString))
                 {
                     listBox1.SelectedIndex = i;
                     listBox1.SetSelected(i, true);
@@ -458,7 +447,7 @@ namespace Youtube_my
                     itemText = Regex.Replace(itemText, "плейлист ", "");
                     itemText = Regex.Replace(itemText, "плейлист. ", "");
                 }
-                if (itemText.ToLower().StartsWith(_searchString))
+                if (itemText.StartsWith(_searchString))
                 {
                     listBox1.SelectedIndex = y;
                     listBox1.SetSelected(y, true);
@@ -533,9 +522,7 @@ namespace Youtube_my
             try
             {
 
-                List<Vid> files;
-                files = new List<Vid>();
-                files = new List<Vid>();
+                List<Vid> files = new List<Vid>();
                 // HashSet для быстрой проверки расширения файла
                 HashSet<string> validExtensions = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
                 {
@@ -679,14 +666,13 @@ namespace Youtube_my
                     SayString("");
                     e.Handled = true;
                     e.SuppressKeyPress = true;
-                    int r = this.ParamDPI;
-                    if (r == 0)
+                    if (ParamDPI == 0)
                     {
                         SayString("Отключено");
                     }
                     else
                     {
-                        SayString("Включен режим " + r.ToString());
+                        SayString("Включен режим " + ParamDPI.ToString());
                     }
                     return;
                 }
@@ -704,113 +690,113 @@ namespace Youtube_my
                         Thread.Sleep(500);
                         SayString("Не могу включить улучшение скорости.");
                         is_bass = false;
-                        System.Console.Beep(333, 500);
+                        Console.Beep(333, 500);
                         await StopAllServices();
                         return;
                     }
                     string say = "Режим ";
                     // Each press raises ParamDPI by one, from 0 to 20, then wraps back to 0 (off).
                     // A value outside 0..20 matches no case and nothing happens.
-                    switch (this.ParamDPI)
+                    switch (ParamDPI)
                     {
                         case 0:
                             ParamDPI = 1;
-                            say = say += "один";
+                            say += "один";
                             StartDPI(1, say);
                             break;
                         case 1:
                             ParamDPI = 2;
-                            say = say += "два";
+                            say += "два";
                             StartDPI(2, say);
                             break;
                         case 2:
                             ParamDPI = 3;
-                            say = say += "три";
+                            say += "три";
                             StartDPI(3, say);
                             break;
                         case 3:
                             ParamDPI = 4;
-                            say = say += "четыре";
+                            say += "четыре";
                             StartDPI(4, say);
                             break;
                         case 4:
                             ParamDPI = 5;
-                            say = say += "пять";
+                            say += "пять";
                             StartDPI(5, say);
                             break;
                         case 5:
                             ParamDPI = 6;
-                            say = say += "шесть";
+                            say += "шесть";
                             StartDPI(6, say);
                             break;
                         case 6:
                             ParamDPI = 7;
-                            say = say += "семь";
+                            say += "семь";
                             StartDPI(7, say);
                             break;
                         case 7:
                             ParamDPI = 8;
-                            say = say += "восемь";
+                            say += "восемь";
                             StartDPI(8, say);
                             break;
                         case 8:
                             ParamDPI = 9;
-                            say = say += "девять";
+                            say += "девять";
                             StartDPI(9, say);
                             break;
                         case 9:
                             ParamDPI = 10;
-                            say = say += "десять";
+                            say += "десять";
                             StartDPI(10, say);
                             break;
                         case 10:
                             ParamDPI = 11;
-                            say = say += "одиннадцать";
+                            say += "одиннадцать";
                             StartDPI(11, say);
                             break;
                         case 11:
                             ParamDPI = 12;
-                            say = say += "двенадцать";
+                            say += "двенадцать";
                             StartDPI(12, say);
                             break;
                         case 12:
                             ParamDPI = 13;
-                            say = say += "тринадцать";
+                            say += "тринадцать";
                             StartDPI(13, say);
                             break;
                         case 13:
                             ParamDPI = 14;
-                            say = say += "четырнадцать";
+                            say += "четырнадцать";
                             StartDPI(14, say);
                             break;
                         case 14:
                             ParamDPI = 15;
-                            say = say += "пятнадцать";
+                            say += "пятнадцать";
                             StartDPI(15, say);
                             break;
                         case 15:
                             ParamDPI = 16;
-                            say = say += "шестнадцать";
+                            say += "шестнадцать";
                             StartDPI(16, say);
                             break;
                         case 16:
                             ParamDPI = 17;
-                            say = say += "семнадцать";
+                            say += "семнадцать";
                             StartDPI(17, say);
                             break;
                         case 17:
                             ParamDPI = 18;
-                            say = say += "восемнадцать";
+                            say += "восемнадцать";
                             StartDPI(18, say);
                             break;
                         case 18:
                             ParamDPI = 19;
-                            say = say += "девятнадцать";
+                            say += "девятнадцать";
                             StartDPI(19, say);
                             break;
                         case 19:
                             ParamDPI = 20;
-                            say = say += "двадцать";
+                            say += "двадцать";
                             StartDPI(20, say);
                             break;
                         case 20:
@@ -1043,7 +1029,6 @@ namespace Youtube_my
                     if (form.ShowDialog() == DialogResult.OK)
                     {
                         // Пользователь нажал OK
-                        TimeSpan newPosition = TimeSpan.FromSeconds(form.TotalSeconds);
 
 
                         // After OK, playback always resumes from the new position, even if it was

@@ -268,7 +268,6 @@ namespace Youtube_my
                     is_bookmarks = false;
                     is_Show_Folder = false;
                     is_AllBookmarks = false;
-                    is_back = false;
 
                     is_playlist = false;
                     listBox1.AccessibleName = "Результат поиска";
@@ -446,8 +445,8 @@ namespace Youtube_my
                 // The digit maps to a tenth of the stream length in bytes; for example digit 7 on
                 // a 50,000,000-byte stream seeks to byte 35,000,000.
                 double percent = digit * 0.1;
-                long newPos = (long)((double)length * percent);
-                bool success = Bass.BASS_ChannelSetPosition(fx, newPos, BASSMode.BASS_POS_BYTE);
+                long newPos = (long)(length * percent);
+                Bass.BASS_ChannelSetPosition(fx, newPos, BASSMode.BASS_POS_BYTE);
 
               
 
@@ -475,7 +474,6 @@ namespace Youtube_my
             if (is_file)
             {
                 long download =0;
-                p = 0;
                 long tt = Bass.BASS_StreamGetFilePosition(fx, BASSStreamFilePosition.BASS_FILEPOS_CURRENT);
                 if (File.Exists(temp_audio_file))
                 {
