@@ -190,8 +190,7 @@ namespace Youtube_my
         public async void Search_in_result(string s)
         {
             // index records the selection before the search, so the title is spoken only when the
-            // selection did not change; a changed selection is presumably announced by the
-            // selection handler.
+            // selection did not change; a changed selection is read out by the screen reader itself.
             int index = curIndex;
             s = s.ToLower();
             string ss = "";
@@ -600,8 +599,8 @@ namespace Youtube_my
             {
                 if (e.KeyCode == Keys.B & e.Control & e.Alt & !e.Shift)
                 {
-                    // An empty SayString call before each hotkey action presumably interrupts any
-                    // speech in progress.
+                    // An empty SayString call before each hotkey action interrupts any speech in
+                    // progress.
                     SayString("");
                     e.SuppressKeyPress = true;
                     e.Handled = true;
