@@ -682,13 +682,13 @@ namespace Youtube_my
                     e.Handled = true;
                     e.SuppressKeyPress = true;
                     // When no_search is set, the speed-up mode is not cycled; services are stopped
-                    // and is_bass is cleared. Thread.Sleep blocks the UI for half a second before
+                    // and is_dpi is cleared. Thread.Sleep blocks the UI for half a second before
                     // the message.
                     if (no_search)
                     {
                         Thread.Sleep(500);
                         SayString("Не могу включить улучшение скорости.");
-                        is_bass = false;
+                        is_dpi = false;
                         Console.Beep(333, 500);
                         await StopAllServices();
                         return;

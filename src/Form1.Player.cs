@@ -45,7 +45,7 @@ namespace Youtube_my
         private long pos, file_size;
         private bool is_find, is_back, favorite, is_history, is_bookmarks, is_Show_Folder, is_AllBookmarks;
         private bool is_search, is_playlist, is_norm, is_new_yt_dlp, is_load_utils, playlist_on, no_search;
-        private bool is_textBox, is_file, F3Control, F4Control, is_play, is_bass, h_load, in_sub_folder;
+        private bool is_textBox, is_file, F3Control, F4Control, is_play, is_dpi, h_load, in_sub_folder;
 
         public Form1()
         {
@@ -635,7 +635,7 @@ namespace Youtube_my
             if (mode > 0)
             {
                 dpi = Process.Start(start_path + "\\dpi\\dpi.exe", mode.ToString());
-                is_bass = true;
+                is_dpi = true;
             }
             SayString(say);
         }
@@ -650,7 +650,7 @@ namespace Youtube_my
                 }
                 catch (Exception) { }
                 dpi = null;
-                is_bass = false;
+                is_dpi = false;
             });
         }
 

@@ -39,13 +39,13 @@ namespace Youtube_my.Tests
             using (var app = new App())
             {
                 app.Key("Form1", Keys.Control | Keys.Shift | Keys.F12);
-                Assert.True(app.Get<bool>("is_bass"));
+                Assert.True(app.Get<bool>("is_dpi"));
                 app.Key("Form1", Keys.Control | Keys.Shift | Keys.F12);
                 app.Key("Form1", Keys.Control | Keys.Shift | Keys.Alt | Keys.F12);
                 Assert.Equal("2", app.Get<System.Diagnostics.Process>("dpi").StartInfo.Arguments);
                 Assert.Contains("Режим один\nРежим два\nВключен режим 2", app.Spoken.Replace("\r", ""));
                 app.Call("StopAllServices");
-                Assert.True(app.Until(() => !app.Get<bool>("is_bass"), 5));
+                Assert.True(app.Until(() => !app.Get<bool>("is_dpi"), 5));
             }
         }
 
